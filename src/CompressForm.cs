@@ -156,12 +156,11 @@ namespace PeerSpriteViewer
 
 			// The address text is read as hex. Empty or non-hex text makes uint.Parse throw.
 			uint GraphicsOffset = uint.Parse(DecAddrText.Text, NumberStyles.HexNumber);
-			// Addresses above 0xC00000 are rebased by subtracting 0xC00200, so C08000 becomes
-			// 7E00. Values from C00001 to C001FF wrap around as uint and then fail the range check
-			// below.
+			// Addresses above 0xC00000 are rebased to file offsets past the 512-byte header by
+			// subtracting 0xC00000 and adding 0x200, so C08000 becomes 8200.
 			if (GraphicsOffset > 0xC00000)
 			{
-				GraphicsOffset -= 0xC00200;
+				GraphicsOffset -= 0xBFFE00;
 			}
 			// Offsets outside this open range are ignored, with no message.
 			if (GraphicsOffset > 512 && GraphicsOffset < 0x400200)
@@ -198,7 +197,7 @@ namespace PeerSpriteViewer
 			uint GraphicsOffset = uint.Parse(DecAddrText.Text, NumberStyles.HexNumber);
 			if (GraphicsOffset > 0xC00000)
 			{
-				GraphicsOffset -= 0xC00200;
+				GraphicsOffset -= 0xBFFE00;
 			}
 			if (GraphicsOffset > 512 && GraphicsOffset < 0x400200)
 			{

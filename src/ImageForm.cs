@@ -347,7 +347,7 @@ namespace PeerSpriteViewer
 					byte nPalette, PalSize = byte.Parse(MForm.PaletteSizeText.Text);
 					if (e.Control)
 					{
-						nPalette = byte.Parse(MForm.PaletteShiftText.Text);
+						nPalette = byte.Parse(MForm.PaletteShiftText.Text, NumberStyles.HexNumber);
 						if (nPalette == 0)
 						{
 							nPalette = (byte)(PalSize - 1);
@@ -382,7 +382,7 @@ namespace PeerSpriteViewer
 					BytesPerLine = byte.Parse(MForm.PaletteSizeText.Text);
 					if (e.Control)
 					{
-						nPalette = byte.Parse(MForm.PaletteShiftText.Text);
+						nPalette = byte.Parse(MForm.PaletteShiftText.Text, NumberStyles.HexNumber);
 						if (nPalette == BytesPerLine - 1)
 						{
 							nPalette = 0;

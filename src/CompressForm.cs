@@ -152,6 +152,11 @@ namespace PeerSpriteViewer
 
 		private void OnDecompress(object sender, System.EventArgs e)
 		{
+			// Nothing happens before a file is picked through OnFile.
+			if (FilenameDialog.FileName.Length == 0)
+			{
+				return;
+			}
 			Cursor = Cursors.WaitCursor;
 
 			// The address text is read as hex. Empty or non-hex text makes uint.Parse throw.
@@ -192,6 +197,10 @@ namespace PeerSpriteViewer
 
 		private void OnRecompress(object sender, System.EventArgs e)
 		{
+			if (FilenameDialog.FileName.Length == 0)
+			{
+				return;
+			}
 			Cursor = Cursors.WaitCursor;
 
 			uint GraphicsOffset = uint.Parse(DecAddrText.Text, NumberStyles.HexNumber);

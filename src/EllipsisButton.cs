@@ -57,7 +57,11 @@ namespace PeerSpriteViewer
 					// A light copy one pixel lower and to the right of the dark one gives the
 					// shadowed disabled look.
 					Draw.DrawString(Text, Font, FontBrush2, 2, 4);
+					FontBrush2.Dispose();
 				}
+				FontBrush.Dispose();
+				BackBrush.Dispose();
+				Draw.Dispose();
 			}
 		}
 	}

@@ -79,6 +79,18 @@ namespace PeerSpriteViewer.Tests
 			Assert.Equal(Plain, File.ReadAllBytes(FileName));
 		}
 
+		[Theory]
+		[InlineData("button1")]
+		[InlineData("button2")]
+		public void DecompressAndRecompressDoNothingBeforeAFileIsChosen(string Button)
+		{
+			byte[] Rom = (byte[])Viewer.Main.RomData.Clone();
+			Dialog.DecAddrText.Text = "C08000";
+			((Button)Dialog.Controls[Button]).PerformClick();
+			Assert.Equal(Cursors.Default, Dialog.Cursor);
+			Assert.Equal(Rom, Viewer.Main.RomData);
+		}
+
 		/// <summary>
 		/// The dark pixels inside the face: the caption, wherever it was drawn.
 		/// </summary>

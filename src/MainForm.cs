@@ -511,6 +511,10 @@ namespace PeerSpriteViewer
 			BitmapData Data = Image.LockBits(new Rectangle(0, 0, Image.Width, Image.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 			Marshal.Copy(Scaled, 0, Data.Scan0, Scaled.Length);
 			Image.UnlockBits(Data);
+			if (IForm.ImageViewport.Image != null)
+			{
+				IForm.ImageViewport.Image.Dispose();
+			}
 			IForm.ImageViewport.Image = Image;
 			IForm.ImageViewport.Size = new Size(Image.Width + 4, Image.Height + 4);
 		}

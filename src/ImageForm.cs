@@ -416,7 +416,7 @@ namespace PeerSpriteViewer
 			// Reached only by the non-Shift range, palette and zoom keys. The view restarts at
 			// offset 0 of the freshly copied data.
 			MForm.nWorkingBufferImageOffset = 0;
-			MForm.OnCopyToBuffer(0, EventArgs.Empty);
+			MForm.OnCopyToBuffer(null, EventArgs.Empty);
 
 			return;
 		}

@@ -173,7 +173,7 @@ namespace PeerSpriteViewer
 				CompressionDataVar c = new CompressionDataVar();
 				// The combo index is cast straight to the enum, so the combo's item order must
 				// match the CompressionRoutines values.
-				c.nDecRoutine = (CompressionRoutines)(byte)MForm.DecompCombo.SelectedIndex;
+				c.nDecRoutine = (CompressionRoutines)MForm.DecompCombo.SelectedIndex;
 				c.nSrcOff = GraphicsOffset;
 				c.SrcBuffer = MForm.RomData;
 				// Output is limited to this 64 KB buffer, and only nDecompressedSize bytes of it
@@ -211,7 +211,7 @@ namespace PeerSpriteViewer
 			if (GraphicsOffset > 512 && GraphicsOffset < 0x400200)
 			{
 				CompressionDataVar c = new CompressionDataVar();
-				c.nDecRoutine = (CompressionRoutines)(byte)MForm.DecompCombo.SelectedIndex;
+				c.nDecRoutine = (CompressionRoutines)MForm.DecompCombo.SelectedIndex;
 				// The roles are reversed here: the file is the source, and the ROM array itself is
 				// the destination at the rebased offset.
 				c.nWorkOff = GraphicsOffset;

@@ -502,11 +502,12 @@ namespace PeerSpriteViewer
 		{
 			int nWidth = int.Parse(PixelWidthText.Text), nHeight = int.Parse(PixelHeightText.Text);
 			int[] Pixels = PSV.Render(WorkingBuffer, nWorkingBufferImageOffset, (BitPlanes)BitPlanesCombo.SelectedIndex, nWidth, nHeight, WorkingPalette);
-			Bitmap Image = new Bitmap(nWidth * nZoom, nHeight * nZoom, PixelFormat.Format32bppArgb);
-			int[] Scaled = new int[Image.Width * Image.Height];
+			int nScaledWidth = nWidth * nZoom;
+			Bitmap Image = new Bitmap(nScaledWidth, nHeight * nZoom, PixelFormat.Format32bppArgb);
+			int[] Scaled = new int[nScaledWidth * Image.Height];
 			for (int i = 0; i < Scaled.Length; i++)
 			{
-				Scaled[i] = Pixels[i / Image.Width / nZoom * nWidth + i % Image.Width / nZoom];
+				Scaled[i] = Pixels[i / nScaledWidth / nZoom * nWidth + i % nScaledWidth / nZoom];
 			}
 			BitmapData Data = Image.LockBits(new Rectangle(0, 0, Image.Width, Image.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 			Marshal.Copy(Scaled, 0, Data.Scan0, Scaled.Length);
